@@ -1,0 +1,71 @@
+namespace ScanToolkit.ViewModel
+{
+    using System.Windows;
+    using GalaSoft.MvvmLight;
+    using GalaSoft.MvvmLight.CommandWpf;
+    using ScanToolkit.Common;
+    using ScanToolkit.Common.Enums;
+    using ScanToolkit.Config;
+    using ScanToolkit.Config.Entity;
+    using ScanToolkit.Config.Single;
+
+    public class NonClientAreaViewModel : ViewModelBase
+    {
+        private string _versionInfo;
+        private string _softwareName;
+        private Visibility _switchmodeVisibility;
+        private Visibility _updateVisibility;
+        private bool _contextMenuIsBlink;
+
+        public NonClientAreaViewModel()
+        {
+            SoftwareName = GConfig.Instance.Setting.SoftwareName;
+            VersionInfo = $"{GConfig.Instance.Setting.SoftwareVersion}";
+            var usecom = GConfig.Instance.Setting.UseMoreCom;
+            ContextMenuIsShow = usecom;
+            UpdateVisibility = GConfig.Instance.Setting.IsUpgrade == true ? Visibility.Visible : Visibility.Collapsed;
+            SwitchmodeVisibility = GConfig.Instance.Setting.WorkMode == WorkingMode.MultipleRegion ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public string VersionInfo
+        {
+            get => _versionInfo;
+            set => Set(ref _versionInfo, value);
+        }
+
+        public string SoftwareName
+        {
+            get => _softwareName;
+            set => Set(ref _softwareName, value);
+        }
+
+        public Visibility SwitchmodeVisibility
+        {
+            get => _switchmodeVisibility;
+            set => Set(ref _switchmodeVisibility, value);
+        }
+        public Visibility UpdateVisibility
+        {
+            get => _updateVisibility;
+            set => Set(ref _updateVisibility, value);
+        }
+
+        public bool ContextMenuIsShow { get; set; }
+
+        public bool ContextMenuIsBlink
+        {
+            get => _contextMenuIsBlink;
+            set => Set(ref _contextMenuIsBlink, value);
+        }
+
+        public RelayCommand<object> MouseCmd => new RelayCommand<object>(str => { });
+
+        public RelayCommand SendNotificationCmd => new RelayCommand(SendNotification);
+
+        private void SendNotification()
+        {
+        }
+
+   
+    }
+}
