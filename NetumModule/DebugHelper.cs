@@ -1,0 +1,6 @@
+namespace NetumModule
+{
+    public static class DebugHelper
+    {
+    }
+}
