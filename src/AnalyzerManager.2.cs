@@ -4,8 +4,11 @@ using NetumModule;
 
 namespace ScanToolkit
 {
-    public class AnalyzerManager : CLIManager
+    public partial class AnalyzerManager : CLIManager
     {
+        /// <summary>
+        /// Default: use the command line arguments without pre-defined processing. -> <see cref="CLIManager.UseCommandLineArgs(CommandLineArgs)"/>
+        /// </summary>
         public void UseCommandLineArgs()
         {
 #if Win64
@@ -45,6 +48,10 @@ namespace ScanToolkit
                                 (a) => { return true; }));
         }
 
+        /// <summary>
+        /// Use the command lines arguments with a predefined processing setup.
+        /// </summary>
+        /// <param name="commands"></param>
         public void UseCommandLineArgs(List<CLICommand> commands)
         {
             this.cliCommands = commands;

@@ -11,17 +11,10 @@ namespace ScanToolkit
     using HandyControl.Tools;
     using ScanToolkit.Common;
     using ScanToolkit.Common.Enums;
-    using ScanToolkit.Config;
-    using ScanToolkit.Config.Entity;
-    using ScanToolkit.Config.Single;
-    using ScanToolkit.Helper;
-    using ScanToolkit.Helper.Upgrade;
-    using ScanToolkit.ViewModel;
-    using ScanToolkit.ViewModel.DialogContent;
-    using ScanToolkit.ViewModel.Modular;
-    using ScanToolkit.Views;
-    using ScanToolkit.Views.Modular;
-    using DialogView = ScanToolkit.Views.DialogView;
+    using ScanToolkit.Data;
+    using ScanToolkit.Properties.Languages;
+    using ScanToolkit.ViewForms;
+    using ScanToolkit.ViewForms.Modular;
 
     /// <summary>
     ///     主界面[主窗体]
@@ -31,64 +24,32 @@ namespace ScanToolkit
         public MainWindow()
         {
             InitializeComponent();
+            Title = InstanceManager.Title;
             Upgrade();
-            Switchmode(GConfig.Instance.Setting.WorkMode);
-            GConfig.Instance.StartAtRestart = false;
-            var targetScreen = GConfig.Instance.Setting.TargetScreen;
-            var screen = ScreenEntity.MatchScreenByNo(targetScreen);
-            if (screen != null)
-            {
-                screen.TransformToVirtual(true, out var topLeftPhy, out _);
-
-                Left = topLeftPhy.X;
-                Top = topLeftPhy.Y;
-                WindowState = WindowState.Maximized;
-            }
-            else
-            {
-                WindowState = WindowState.Normal;
-            }
-        }
-
-        protected override void OnContentRendered(EventArgs e)
-        {
-            base.OnContentRendered(e);
-            Messenger.Default.Send("", MsgToken.StartProgram);
-            GConfig.Instance.SoftwareRunStatus = SoftwareRunStatus.Active;
-            MemoryCleaner.CleanMemory();
+            Switchmode(App.Settings.WorkingMode);
+            Messenger.Default.Register<WorkingMode>(this, MessageToken.SwitchWorking, Switchmode);
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (!GConfig.Instance.StartAtRestart)
-            {
-                var result = NoticeCenter.ShowDialog(new DialogView
-                {
-                    Message = $"{Messages.POSITIVE_CLOSE_EXIT}?",
-                    Buttons = new[]
-                    {
-                        DMButton.YES,
-                        DMButton.NO
-                    }
-                });
-                e.Cancel = DialogResult.OK != result &&
-                           DialogResult.Yes != result;
-            }
+            var result = HandyControl.Controls.MessageBox.Show($"{LangProvider.Instance.Exit}?", InstanceManager.Name, MessageBoxButton.YesNo);
+            e.Cancel = MessageBoxResult.OK != result &&
+                       MessageBoxResult.Yes != result;
 
             if (!e.Cancel)
             {
-                var config = GConfig.Instance;
-                config.SoftwareRunStatus = SoftwareRunStatus.Quit;
-                config.Setting.ControlPortStatus = config.ListenPort;
-                config.Setting.ScanOnStatus = false;
-                AppConfig.SaveEntity();
+                SettingManager.SaveAllSettings();
                 App.Current.Shutdown();
             }
         }
 
         private void Switchmode(WorkingMode mode)
         {
-            if (mode == WorkingMode.Simple)
+            if (mode == WorkingMode.None)
+            {
+                ControlMain.Content = new MainWindowContent();
+            }
+            else if (mode == WorkingMode.Client)
             {
                 ControlMain.Content = new SimpleClientView(); 
             }
@@ -100,11 +61,11 @@ namespace ScanToolkit
             {
                 ControlMain.Content = new ReceiveClientView(); 
             }
-            else if (mode == WorkingMode.MultipleRegion)
+            else if (mode == WorkingMode.Multiple)
             {
                 ControlMain.Content = new MultipleRegionView(); 
             }
-            else if (mode == WorkingMode.WirelessRegion)
+            else if (mode == WorkingMode.Wireless)
             {
                 ControlMain.Content = new WirelessRegionView(); 
             }
@@ -123,15 +84,15 @@ namespace ScanToolkit
         /// </summary>
         private void Upgrade()
         {
-            if (GConfig.Instance.Setting.IsUpgrade)
+            if (App.Settings.IsUpgrade)
             {
                 var updater = new Updater
                 {
-                    UpdateJsonAddress = GConfig.Instance.Setting.UpgradeUrl,
+                    UpdateJsonAddress = App.Settings.UpgradeUrl,
                     CurrentVersion = Version.Parse(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location)
                         .ProductVersion),
-                    IncludePreReleaseVersion = GConfig.Instance.Setting.IsIncludePreReleaseVersionUpgrade,
-                    MajorVersionOnly = GConfig.Instance.Setting.IsMajorVersionUpgrade,
+                    IncludePreReleaseVersion = App.Settings.IsIncludePreReleaseVersionUpgrade,
+                    MajorVersionOnly = App.Settings.IsMajorVersionUpgrade,
                     Algorithm = SHAAlgorithm.Sha1
                 };
                 updater.UpdateChecked += (s, args) =>
@@ -143,12 +104,11 @@ namespace ScanToolkit
                         return;
                     }
 
-                    var result = NoticeCenter.ShowDialog($"{Messages.POSITIVE_POLLING_NEW_VERSION}:{updater.LatestVersion.Version},\n" +
-                                                         $"{Messages.POSITIVE_DOWNLOAD_AND_UPGRADES}？",
-                        $"{GConfig.Instance.Setting.SoftwareName} {Messages.UPGRADE}");
+                    var result = HandyControl.Controls.MessageBox.Show($"{LangProvider.Instance.Update}:{updater.LatestVersion.Version}？",
+                        $"{InstanceManager.Name} {LangProvider.Instance.Update}", MessageBoxButton.YesNo);
 
-                    if (DialogResult.OK != result &&
-                        DialogResult.Yes != result)
+                    if (MessageBoxResult.OK != result &&
+                        MessageBoxResult.Yes != result)
                     {
                         return;
                     }

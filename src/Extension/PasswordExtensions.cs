@@ -6,13 +6,13 @@ namespace ScanToolkit.Extension
     public class PasswordExtensions
     {
         /// <summary>
-        /// The default is an empty string, not null. The change callback only acts on a TextBox
-        /// target.
+        /// The default is null, so a bound empty password still raises the change that attaches
+        /// the TextChanged handler. The change callback only acts on a TextBox target.
         /// </summary>
         public static readonly DependencyProperty PasswordProperty =
             DependencyProperty.RegisterAttached("Password",
                 typeof(string), typeof(PasswordExtensions),
-                new FrameworkPropertyMetadata(string.Empty, OnPasswordPropertyChanged));
+                new FrameworkPropertyMetadata(null, OnPasswordPropertyChanged));
 
         public static string GetPassword(DependencyObject obj)
         {

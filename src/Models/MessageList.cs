@@ -18,7 +18,7 @@ namespace ScanToolkit.Models
             }
         }
 
-        private ObservableCollection<MessageData> data;
+        private ObservableCollection<MessageData> data = new ObservableCollection<MessageData>();
         public ObservableCollection<MessageData> Data
         {
             get { return data; }

@@ -8,10 +8,12 @@ namespace ScanToolkit.ViewForms;
 public partial class ConfirmDialog
 {
     /// <summary>
-    /// Only loads the markup. The dialog has no code-behind logic.
+    /// Loads the markup and makes the dialog its own data context.
     /// </summary>
     public ConfirmDialog()
     {
         InitializeComponent();
+        // The dialog binds to its own members, so it is its own data context.
+        DataContext = this;
     }
 }

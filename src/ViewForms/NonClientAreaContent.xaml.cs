@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using HandyControl.Data;
 using HandyControl.Tools;
 using Microsoft.Win32;
-using DorlanoModule;
+using NetumModule;
 using ScanToolkit.Data;
 using ScanToolkit.ViewForms.SubForms;
 using System;

@@ -7,7 +7,6 @@ namespace ScanToolkit.ViewModel
     using HandyControl.Tools.Extension;
     using ScanToolkit.Common;
     using ScanToolkit.Common.Enums;
-    using ScanToolkit.Config.Single;
 
     public class DialogViewModel : ViewModelBase, IDialogResultable<string>
     {
@@ -17,16 +16,16 @@ namespace ScanToolkit.ViewModel
 
         public DialogViewModel()
         {
-            var language = GConfig.Instance.Setting.Language;
+            var language = App.Settings.Language;
             switch (language)
             {
                     default:
-                    case Language.ChineseSimplified:
+                    case "zh-cn":
                         Application.Current.Resources.Remove("Lang");
                         Application.Current.Resources.MergedDictionaries.Add(App.LoadComponent(new Uri("pack://application:,,,/Resource/Lang/zh-cn.xaml", UriKind.Absolute)) as ResourceDictionary);
                         break;
                     
-                    case Language.English:
+                    case "en":
                         Application.Current.Resources.Remove("Lang");
                         Application.Current.Resources.MergedDictionaries.Add(App.LoadComponent(new Uri("pack://application:,,,/Resource/Lang/en-us.xaml", UriKind.Absolute)) as ResourceDictionary);
                         break;

@@ -5,9 +5,6 @@ namespace ScanToolkit.ViewModel
     using GalaSoft.MvvmLight.CommandWpf;
     using ScanToolkit.Common;
     using ScanToolkit.Common.Enums;
-    using ScanToolkit.Config;
-    using ScanToolkit.Config.Entity;
-    using ScanToolkit.Config.Single;
 
     public class NonClientAreaViewModel : ViewModelBase
     {
@@ -19,12 +16,10 @@ namespace ScanToolkit.ViewModel
 
         public NonClientAreaViewModel()
         {
-            SoftwareName = GConfig.Instance.Setting.SoftwareName;
-            VersionInfo = $"{GConfig.Instance.Setting.SoftwareVersion}";
-            var usecom = GConfig.Instance.Setting.UseMoreCom;
-            ContextMenuIsShow = usecom;
-            UpdateVisibility = GConfig.Instance.Setting.IsUpgrade == true ? Visibility.Visible : Visibility.Collapsed;
-            SwitchmodeVisibility = GConfig.Instance.Setting.WorkMode == WorkingMode.MultipleRegion ? Visibility.Visible : Visibility.Collapsed;
+            SoftwareName = InstanceManager.Name;
+            VersionInfo = $"{InstanceManager.VersionText}";
+            UpdateVisibility = App.Settings.IsUpgrade == true ? Visibility.Visible : Visibility.Collapsed;
+            SwitchmodeVisibility = App.Settings.WorkingMode == WorkingMode.Multiple ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public string VersionInfo

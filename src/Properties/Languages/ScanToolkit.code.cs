@@ -31,7 +31,11 @@ namespace ScanToolkit.Properties.Languages {
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
-                return null;
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ScanToolkit.Properties.Languages.Language", typeof(Language).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
             }
         }
         
@@ -42,9 +46,10 @@ namespace ScanToolkit.Properties.Languages {
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         public static global::System.Globalization.CultureInfo Culture {
             get {
-                return null;
+                return resourceCulture;
             }
             set {
+                resourceCulture = value;
             }
         }
 
@@ -54,420 +59,420 @@ namespace ScanToolkit.Properties.Languages {
         /// </summary>
         public static string About {
             get {
-                return null;
+                return ResourceManager.GetString("About", resourceCulture);
             }
         }
         public static string AddDateTime {
             get {
-                return null;
+                return ResourceManager.GetString("AddDateTime", resourceCulture);
             }
         }
         public static string API {
             get {
-                return null;
+                return ResourceManager.GetString("API", resourceCulture);
             }
         }
         public static string AutoCopy {
             get {
-                return null;
+                return ResourceManager.GetString("AutoCopy", resourceCulture);
             }
         }
         public static string AutoSendMail {
             get {
-                return null;
+                return ResourceManager.GetString("AutoSendMail", resourceCulture);
             }
         }
         public static string AutoStartServices {
             get {
-                return null;
+                return ResourceManager.GetString("AutoStartServices", resourceCulture);
             }
         }
         public static string Begin {
             get {
-                return null;
+                return ResourceManager.GetString("Begin", resourceCulture);
             }
         }
         public static string BrokerHostAddress {
             get {
-                return null;
+                return ResourceManager.GetString("BrokerHostAddress", resourceCulture);
             }
         }
 
         public static string BrokerHostPort {
             get {
-                return null;
+                return ResourceManager.GetString("BrokerHostPort", resourceCulture);
             }
         }
         public static string BrokerPassword {
             get {
-                return null;
+                return ResourceManager.GetString("BrokerPassword", resourceCulture);
             }
         }
         public static string BrokerUserName {
             get {
-                return null;
+                return ResourceManager.GetString("BrokerUserName", resourceCulture);
             }
         }
         public static string ComingSoon {
             get {
-                return null;
+                return ResourceManager.GetString("ComingSoon", resourceCulture);
             }
         }
         public static string ConfigureQRCode {
             get {
-                return null;
+                return ResourceManager.GetString("ConfigureQRCode", resourceCulture);
             }
         }
         public static string Debugs {
             get {
-                return null;
+                return ResourceManager.GetString("Debugs", resourceCulture);
             }
         }
         public static string Default {
             get {
-                return null;
+                return ResourceManager.GetString("Default", resourceCulture);
             }
         }
         public static string DeviceWiFiName {
             get {
-                return null;
+                return ResourceManager.GetString("DeviceWiFiName", resourceCulture);
             }
         }
         public static string DeviceWiFiPassword {
             get {
-                return null;
+                return ResourceManager.GetString("DeviceWiFiPassword", resourceCulture);
             }
         }
         public static string Effects {
             get {
-                return null;
+                return ResourceManager.GetString("Effects", resourceCulture);
             }
         }
         public static string Email {
             get {
-                return null;
+                return ResourceManager.GetString("Email", resourceCulture);
             }
         }
         public static string Empty {
             get {
-                return null;
+                return ResourceManager.GetString("Empty", resourceCulture);
             }
         }
         public static string EnableMQTTBroker {
             get {
-                return null;
+                return ResourceManager.GetString("EnableMQTTBroker", resourceCulture);
             }
         }
         public static string Error {
             get {
-                return null;
+                return ResourceManager.GetString("Error", resourceCulture);
             }
         }
         public static string Exit {
             get {
-                return null;
+                return ResourceManager.GetString("Exit", resourceCulture);
             }
         }
         public static string Export {
             get {
-                return null;
+                return ResourceManager.GetString("Export", resourceCulture);
             }
         }
         public static string Exports_Conf {
             get {
-                return null;
+                return ResourceManager.GetString("Exports_Conf", resourceCulture);
             }
         }
         public static string Exports_Logs {
             get {
-                return null;
+                return ResourceManager.GetString("Exports_Logs", resourceCulture);
             }
         }
         public static string ExportTips {
             get {
-                return null;
+                return ResourceManager.GetString("ExportTips", resourceCulture);
             }
         }
         public static string FailedToSaveSettings {
             get {
-                return null;
+                return ResourceManager.GetString("FailedToSaveSettings", resourceCulture);
             }
         }
         public static string Fatal {
             get {
-                return null;
+                return ResourceManager.GetString("Fatal", resourceCulture);
             }
         }
         public static string Index {
             get {
-                return null;
+                return ResourceManager.GetString("Index", resourceCulture);
             }
         }
         public static string Info {
             get {
-                return null;
+                return ResourceManager.GetString("Info", resourceCulture);
             }
         }
         public static string Interface {
             get {
-                return null;
+                return ResourceManager.GetString("Interface", resourceCulture);
             }
         }
         public static string LangComment {
             get {
-                return null;
+                return ResourceManager.GetString("LangComment", resourceCulture);
             }
         }
         public static string License {
             get {
-                return null;
+                return ResourceManager.GetString("License", resourceCulture);
             }
         }
         public static string Machine {
             get {
-                return null;
+                return ResourceManager.GetString("Machine", resourceCulture);
             }
         }
         public static string MCU {
             get {
-                return null;
+                return ResourceManager.GetString("MCU", resourceCulture);
             }
         }
         public static string MQTTClientConnected {
             get {
-                return null;
+                return ResourceManager.GetString("MQTTClientConnected", resourceCulture);
             }
         }
         public static string MQTTClientDisconnected {
             get {
-                return null;
+                return ResourceManager.GetString("MQTTClientDisconnected", resourceCulture);
             }
         }
         public static string Name {
             get {
-                return null;
+                return ResourceManager.GetString("Name", resourceCulture);
             }
         }
         public static string NoUpdatesFound {
             get {
-                return null;
+                return ResourceManager.GetString("NoUpdatesFound", resourceCulture);
             }
         }
         public static string Off {
             get {
-                return null;
+                return ResourceManager.GetString("Off", resourceCulture);
             }
         }
         public static string Ok {
             get {
-                return null;
+                return ResourceManager.GetString("Ok", resourceCulture);
             }
         }
         public static string On {
             get {
-                return null;
+                return ResourceManager.GetString("On", resourceCulture);
             }
         }
         public static string OpenPanel {
             get {
-                return null;
+                return ResourceManager.GetString("OpenPanel", resourceCulture);
             }
         }
         public static string OpenWebsite {
             get {
-                return null;
+                return ResourceManager.GetString("OpenWebsite", resourceCulture);
             }
         }
         public static string PleaseInput {
             get {
-                return null;
+                return ResourceManager.GetString("PleaseInput", resourceCulture);
             }
         }
         public static string PleaseWait {
             get {
-                return null;
+                return ResourceManager.GetString("PleaseWait", resourceCulture);
             }
         }
         public static string PlsEnterContent {
             get {
-                return null;
+                return ResourceManager.GetString("PlsEnterContent", resourceCulture);
             }
         }
         public static string PlsEnterEmail {
             get {
-                return null;
+                return ResourceManager.GetString("PlsEnterEmail", resourceCulture);
             }
         }
         public static string PlsEnterKey {
             get {
-                return null;
+                return ResourceManager.GetString("PlsEnterKey", resourceCulture);
             }
         }
         public static string Poptip {
             get {
-                return null;
+                return ResourceManager.GetString("Poptip", resourceCulture);
             }
         }
         public static string PracticalDemos {
             get {
-                return null;
+                return ResourceManager.GetString("PracticalDemos", resourceCulture);
             }
         }
         public static string PublishTopic {
             get {
-                return null;
+                return ResourceManager.GetString("PublishTopic", resourceCulture);
             }
         }
         public static string ReceiveBaudRate {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveBaudRate", resourceCulture);
             }
         }
         public static string ReceiveClientCloseSuccess {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveClientCloseSuccess", resourceCulture);
             }
         }
         public static string ReceiveClientOpenFailed {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveClientOpenFailed", resourceCulture);
             }
         }
         public static string ReceiveClientOpenSuccess {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveClientOpenSuccess", resourceCulture);
             }
         }
         public static string ReceiveClientViewTips {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveClientViewTips", resourceCulture);
             }
         }
         public static string ReceiveClientViewTitle {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveClientViewTitle", resourceCulture);
             }
         }
         public static string ReceiveOption {
             get {
-                return null;
+                return ResourceManager.GetString("ReceiveOption", resourceCulture);
             }
         }
         public static string ReceivePort {
             get {
-                return null;
+                return ResourceManager.GetString("ReceivePort", resourceCulture);
             }
         }
         public static string Samples {
             get {
-                return null;
+                return ResourceManager.GetString("Samples", resourceCulture);
             }
         }
         public static string SendNotification {
             get {
-                return null;
+                return ResourceManager.GetString("SendNotification", resourceCulture);
             }
         }
         public static string Settings {
             get {
-                return null;
+                return ResourceManager.GetString("Settings", resourceCulture);
             }
         }
         public static string SimpleClientActive {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientActive", resourceCulture);
             }
         }
         public static string SimpleClientConnect {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientConnect", resourceCulture);
             }
         }
         public static string SimpleClientConnections {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientConnections", resourceCulture);
             }
         }
         public static string SimpleClientDeActive {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientDeActive", resourceCulture);
             }
         }
         public static string SimpleClientDisconnect {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientDisconnect", resourceCulture);
             }
         }
         public static string SimpleClientIpAddr {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientIpAddr", resourceCulture);
             }
         }
 
         public static string SimpleClientIpPort {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientIpPort", resourceCulture);
             }
         }
         public static string SimpleClientViewTips {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientViewTips", resourceCulture);
             }
         }
         public static string SimpleClientViewTitle {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleClientViewTitle", resourceCulture);
             }
         }
         public static string SimpleServerActive {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerActive", resourceCulture);
             }
         }
         public static string SimpleServerConnect {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerConnect", resourceCulture);
             }
         }
         public static string SimpleServerConnections {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerConnections", resourceCulture);
             }
         }
         public static string SimpleServerDeActive {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerDeActive", resourceCulture);
             }
         }
         public static string SimpleServerDisconnect {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerDisconnect", resourceCulture);
             }
         }
         public static string SimpleServerIpAddr {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerIpAddr", resourceCulture);
             }
         }
 
         public static string SimpleServerIpPort {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerIpPort", resourceCulture);
             }
         }
         public static string SimpleServerViewTips {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerViewTips", resourceCulture);
             }
         }
         public static string SimpleServerViewTitle {
             get {
-                return null;
+                return ResourceManager.GetString("SimpleServerViewTitle", resourceCulture);
             }
         }
         public static string SimulateKeyboard {
             get {
-                return null;
+                return ResourceManager.GetString("SimulateKeyboard", resourceCulture);
             }
         }
         /// <summary>
@@ -475,27 +480,27 @@ namespace ScanToolkit.Properties.Languages {
         /// </summary>
         public static string SkinType_Dark {
             get {
-                return null;
+                return ResourceManager.GetString("SkinType_Dark", resourceCulture);
             }
         }
         public static string SkinType_Default {
             get {
-                return null;
+                return ResourceManager.GetString("SkinType_Default", resourceCulture);
             }
         }
         public static string SkinType_Header {
             get {
-                return null;
+                return ResourceManager.GetString("SkinType_Header", resourceCulture);
             }
         }
         public static string Start {
             get {
-                return null;
+                return ResourceManager.GetString("Start", resourceCulture);
             }
         }
         public static string Stop {
             get {
-                return null;
+                return ResourceManager.GetString("Stop", resourceCulture);
             }
         }
         /// <summary>
@@ -504,152 +509,152 @@ namespace ScanToolkit.Properties.Languages {
         /// </summary>
         public static string SupportedLanguage_Automatic {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Automatic", resourceCulture);
             }
         }
         public static string SupportedLanguage_Czech {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Czech", resourceCulture);
             }
         }
         public static string SupportedLanguage_Dutch {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Dutch", resourceCulture);
             }
         }
         public static string SupportedLanguage_English {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_English", resourceCulture);
             }
         }
         public static string SupportedLanguage_French {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_French", resourceCulture);
             }
         }
         public static string SupportedLanguage_German {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_German", resourceCulture);
             }
         }
         public static string SupportedLanguage_Italian {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Italian", resourceCulture);
             }
         }
         public static string SupportedLanguage_Japanese {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Japanese", resourceCulture);
             }
         }
         public static string SupportedLanguage_Korean {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Korean", resourceCulture);
             }
         }
         public static string SupportedLanguage_Portuguese {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Portuguese", resourceCulture);
             }
         }
         public static string SupportedLanguage_SimplifiedChinese {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_SimplifiedChinese", resourceCulture);
             }
         }
         public static string SupportedLanguage_Spanish {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_Spanish", resourceCulture);
             }
         }
         public static string SupportedLanguage_TraditionalChinese {
             get {
-                return null;
+                return ResourceManager.GetString("SupportedLanguage_TraditionalChinese", resourceCulture);
             }
         }
         public static string SwitchCat1Client {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchCat1Client", resourceCulture);
             }
         }
         public static string SwitchLanguage {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchLanguage", resourceCulture);
             }
         }
         public static string Switchmode {
             get {
-                return null;
+                return ResourceManager.GetString("Switchmode", resourceCulture);
             }
         }
         public static string SwitchMQTTClient {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchMQTTClient", resourceCulture);
             }
         }
         public static string SwitchReceive {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchReceive", resourceCulture);
             }
         }
         public static string SwitchTCPClient {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchTCPClient", resourceCulture);
             }
         }
         public static string SwitchTCPMultiple {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchTCPMultiple", resourceCulture);
             }
         }
         public static string SwitchTCPServer {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchTCPServer", resourceCulture);
             }
         }
         public static string SwitchTCPWireless {
             get {
-                return null;
+                return ResourceManager.GetString("SwitchTCPWireless", resourceCulture);
             }
         }
         public static string UnableToAccessFile {
             get {
-                return null;
+                return ResourceManager.GetString("UnableToAccessFile", resourceCulture);
             }
         }
         public static string UnableToCreateFolder {
             get {
-                return null;
+                return ResourceManager.GetString("UnableToCreateFolder", resourceCulture);
             }
         }
         public static string Update {
             get {
-                return null;
+                return ResourceManager.GetString("Update", resourceCulture);
             }
         }
         public static string Warning {
             get {
-                return null;
+                return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
         public static string WiFiEncryption {
             get {
-                return null;
+                return ResourceManager.GetString("WiFiEncryption", resourceCulture);
             }
         }
         public static string WiFiName {
             get {
-                return null;
+                return ResourceManager.GetString("WiFiName", resourceCulture);
             }
         }
         public static string WiFiPassword {
             get {
-                return null;
+                return ResourceManager.GetString("WiFiPassword", resourceCulture);
             }
         }
         public static string YourAntiVirusSoftwareOrTheControlledFolderAccessFeatureInWindows10CouldBeBlockingSystem {
             get {
-                return null;
+                return ResourceManager.GetString("YourAntiVirusSoftwareOrTheControlledFolderAccessFeatureInWindows10CouldBeBlockingSystem", resourceCulture);
             }
         }
     }

@@ -1,4 +1,3 @@
-using ScanToolkit.Helpers;
 using System.Windows.Controls;
 
 namespace ScanToolkit.ViewForms.Modular

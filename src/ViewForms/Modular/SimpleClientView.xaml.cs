@@ -1,5 +1,4 @@
 using HandyControl.Data;
-using ScanToolkit.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -13,8 +13,8 @@ namespace ScanToolkit.ViewForms.SubForms
     public partial class AboutWindow : HandyControl.Controls.Window
     {
         /// <summary>
-        /// Registered as dependency properties so the XAML can bind to them; each value stays null
-        /// until set.
+        /// Registered as dependency properties so the XAML can bind to them; the constructor sets
+        /// them.
         /// </summary>
         public static readonly DependencyProperty SoftwareNameProperty = DependencyProperty.Register(
             nameof(SoftwareName), typeof(string), typeof(AboutWindow), new PropertyMetadata(default(string)));
@@ -32,6 +32,9 @@ namespace ScanToolkit.ViewForms.SubForms
         public AboutWindow()
         {
             InitializeComponent();
+            SoftwareName = InstanceManager.Name;
+            Version = VersionHelper.GetVersion();
+            CopyRight = VersionHelper.GetCopyright();
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using MQTTnet.Client;
 using MQTTnet.Server;
 using NetumModule;
 using QRCoder;
-using QRCoder.Xaml;
 using ScanToolkit.Common.Enums;
 using ScanToolkit.Data;
 using ScanToolkit.Models;
@@ -87,6 +86,7 @@ namespace ScanToolkit.ViewModel.Modular
             {
                 this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientDisconnected, MessageType.Info, "", default(DateTime)));
             });
+            this.Connected = false;
             return Task.CompletedTask;
         }
 
@@ -97,6 +97,7 @@ namespace ScanToolkit.ViewModel.Modular
             {
                 this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientConnected, MessageType.Info, "", default(DateTime)));
             });
+            this.Connected = true;
             return Task.CompletedTask;
         }
 

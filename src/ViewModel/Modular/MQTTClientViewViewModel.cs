@@ -7,12 +7,10 @@ using MQTTnet;
 using MQTTnet.Client;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
-using DorlanoModule;
+using NetumModule;
 using QRCoder;
-using QRCoder.Xaml;
 using ScanToolkit.Common.Enums;
 using ScanToolkit.Data;
-using ScanToolkit.Invokers;
 using ScanToolkit.Models;
 using ScanToolkit.Properties.Languages;
 using System;
@@ -378,27 +376,29 @@ namespace ScanToolkit.ViewModel.Modular
 
         private Task MqttClient_DisconnectedAsync(MqttClientDisconnectedEventArgs arg)
         {
-            DorlanoModule.DebugHelper.WriteLine("Subscriber Disconnected");
+            NetumModule.DebugHelper.WriteLine("Subscriber Disconnected");
             DispatcherHelper.UIDispatcher.Invoke(() =>
             {
                 Messages.Add(new MessageData(LangProvider.Instance.MQTTClientDisconnected, MessageType.Info));
             });
+            Connected = false;
             return Task.CompletedTask;
         }
 
         private Task MqttClient_ConnectedAsync(MqttClientConnectedEventArgs arg)
         {
-            DorlanoModule.DebugHelper.WriteLine("Subscriber Connected");
+            NetumModule.DebugHelper.WriteLine("Subscriber Connected");
             DispatcherHelper.UIDispatcher.Invoke(() =>
             {
                 Messages.Add(new MessageData(LangProvider.Instance.MQTTClientConnected, MessageType.Info));
             });
+            Connected = true;
             return Task.CompletedTask;
         }
 
         private Task MqttClient_ApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs arg)
         {
-            DorlanoModule.DebugHelper.WriteLine($"Topic: {arg.ApplicationMessage.Topic} | Payload: {arg.ApplicationMessage.ConvertPayloadToString()} | QoS: {arg.ApplicationMessage.QualityOfServiceLevel}");
+            NetumModule.DebugHelper.WriteLine($"Topic: {arg.ApplicationMessage.Topic} | Payload: {arg.ApplicationMessage.ConvertPayloadToString()} | QoS: {arg.ApplicationMessage.QualityOfServiceLevel}");
             if (arg != null)
             {
                 datas.Add(new ReceiveData(arg.ApplicationMessage.Topic, arg.ApplicationMessage.QualityOfServiceLevel.ToString(), arg.ApplicationMessage.PayloadSegment.Array));

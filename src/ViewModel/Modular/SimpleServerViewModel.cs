@@ -2,9 +2,8 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
 using HandyControl.Controls;
-using DorlanoModule;
+using NetumModule;
 using QRCoder;
-using QRCoder.Xaml;
 using ScanToolkit.Common.Enums;
 using ScanToolkit.Data;
 using ScanToolkit.Models;
@@ -622,7 +621,7 @@ namespace ScanToolkit.ViewModel.Modular
             //------------------------------------------------------
             // 生成二维码
             //------------------------------------------------------
-            SettingImage = XamlQRCodeHelper.GetQRCode(builder.ToString(), 5, "#000000", "#FFFFFF");
+            SettingImage = XamlQRCodeHelper.GetQRCode(builder.ToString(), 5, "#000000", "#FFFFFF", QRCodeGenerator.ECCLevel.L);
         }
 
         /// <summary>
