@@ -73,6 +73,23 @@ namespace ScanToolkit.Tests
         }
 
         [Fact]
+        public void SandboxSavesNothing()
+        {
+            var sandbox = typeof(InstanceManager).GetProperty(nameof(InstanceManager.Sandbox));
+            InstanceManager.Settings = new ApplicationConfig();
+            sandbox.SetValue(null, true);
+            try
+            {
+                SettingManager.SaveAllSettings();
+            }
+            finally
+            {
+                sandbox.SetValue(null, false);
+            }
+            Assert.False(File.Exists(SettingManager.SettingsFilePath));
+        }
+
+        [Fact]
         public void MissingOrCorruptFileGivesDefaults()
         {
             SettingManager.LoadInitialSettings();
