@@ -53,6 +53,7 @@ namespace ScanToolkit
                         break;
                     }
                 }
+                StartupUri = null;
                 Shutdown();
                 return;
             }

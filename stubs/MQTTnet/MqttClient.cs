@@ -101,6 +101,7 @@ namespace MQTTnet.Client
         {
             var filter = new MqttTopicFilterBuilder();
             topicFilterBuilder(filter);
+            if (string.IsNullOrEmpty(filter.Topic)) throw new MQTTnet.Exceptions.MqttProtocolViolationException("Topic is not set.");
             options.TopicFilters.Add(filter);
             return this;
         }

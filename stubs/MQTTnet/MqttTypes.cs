@@ -68,14 +68,23 @@ namespace MQTTnet
     }
 
     /// <summary>
-    /// One topic filter of a SUBSCRIBE. Its QoS is ExactlyOnce: the program sets none, so each message
-    /// arrives at the QoS it was published with.
+    /// One topic filter of a SUBSCRIBE. Its QoS is AtMostOnce, MQTTnet 4's default: the program sets
+    /// none, so the broker delivers each message at QoS 0.
     /// </summary>
     public sealed class MqttTopicFilterBuilder
     {
         internal string Topic { get; private set; }
-        internal MqttQualityOfServiceLevel QualityOfServiceLevel => MqttQualityOfServiceLevel.ExactlyOnce;
+        internal MqttQualityOfServiceLevel QualityOfServiceLevel => MqttQualityOfServiceLevel.AtMostOnce;
 
         public MqttTopicFilterBuilder WithTopic(string topic) { Topic = topic; return this; }
+    }
+}
+
+namespace MQTTnet.Exceptions
+{
+    /// <summary>Thrown, as by MQTTnet 4, when a packet would break the protocol, e.g. a filter with no topic.</summary>
+    public sealed class MqttProtocolViolationException : Exception
+    {
+        public MqttProtocolViolationException(string message) : base(message) { }
     }
 }

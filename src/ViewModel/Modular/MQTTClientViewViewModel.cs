@@ -325,7 +325,7 @@ namespace ScanToolkit.ViewModel.Modular
         {
             MqttFactory mqttFactory = new MqttFactory();
 
-            if (HostAddress.Contains(BrokerHostAddress))
+            if (EnableMQTTBroker && HostAddress.Contains(BrokerHostAddress))
             {
                 MqttServerOptions mqttServerOptions = mqttFactory.CreateServerOptionsBuilder()
                .WithDefaultEndpoint()

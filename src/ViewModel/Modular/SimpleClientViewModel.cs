@@ -484,6 +484,7 @@ namespace ScanToolkit.ViewModel.Modular
             simpleClient.Disconnect();
 
             Enabled = false;
+            Connected = false;
             Messages.Add(new MessageData(LangProvider.Instance.SimpleClientDeActive, MessageType.Info, ""));
         }
         private bool CanCloseConnectMethod()

@@ -557,7 +557,7 @@ namespace ScanToolkit.ViewModel.Modular
         /// </summary>
         private void LoadedMethod()
         {
-            if(AutoStart)
+            if(AutoStart && CanOpenConnectMethod())
             {
                 OpenConnectMethod();
             }
@@ -677,6 +677,8 @@ namespace ScanToolkit.ViewModel.Modular
             simpleServer.OnReceivedEvent -= SimpleServer_OnReceivedEvent;
             simpleServer.OnDisconnectEvent -= SimpleServer_OnDisconnectEvent;
             simpleServer.DeActive();
+            Connected = false;
+            Connections = 0;
             //------------------------------------------------------
             DebugHelper.WriteLine(LangProvider.Instance.SimpleServerDeActive);
             Messages.Add(new MessageData(LangProvider.Instance.SimpleServerDeActive, MessageType.Info));

@@ -318,6 +318,7 @@ public class WirelessRegionViewModel : ViewModelBase
         simpleClient.IsReconnection = false;
         simpleClient.Disconnect();
         Enabled = false;
+        Connected = false;
         Messages.Add(new MessageData(
                           LangProvider.Instance.SimpleClientDeActive,
                           MessageType.Info, ""));
