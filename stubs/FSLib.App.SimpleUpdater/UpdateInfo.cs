@@ -38,8 +38,6 @@ namespace FSLib.App.SimpleUpdater
 
         public bool PreRelease { get; }
 
-        public override string ToString() => Version + (PreRelease ? " (pre-release)" : string.Empty);
-
         /// <summary>Reads every entry of an update file fetched from <paramref name="baseAddress"/>.</summary>
         public static IList<UpdateInfo> ParseList(string json, Uri baseAddress)
         {

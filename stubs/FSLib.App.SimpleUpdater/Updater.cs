@@ -67,10 +67,10 @@ namespace FSLib.App.SimpleUpdater
         public string DownloadedPackage { get; private set; }
 
         /// <summary>Raised at the end of every check, also a failed one.</summary>
-        public event EventHandler<UpdateCheckedEventArgs> UpdateChecked;
+        public event EventHandler UpdateChecked;
 
         /// <summary>Raised when a package has been downloaded and its hash matched.</summary>
-        public event EventHandler<UpdateDownloadedEventArgs> UpdateDownloaded;
+        public event EventHandler UpdateDownloaded;
 
         /// <summary>
         /// Reads the update file, sets <see cref="LatestVersion"/> and raises
@@ -79,7 +79,6 @@ namespace FSLib.App.SimpleUpdater
         public bool CheckForUpdate()
         {
             UpdateInfo latest = null;
-            Exception error = null;
             try
             {
                 var address = ResolveAddress(UpdateJsonAddress);
@@ -96,14 +95,13 @@ namespace FSLib.App.SimpleUpdater
             }
             catch (Exception ex)
             {
-                error = ex;
                 Trace.WriteLine($"Updater: the update file '{UpdateJsonAddress}' could not be read: {ex.Message}");
             }
 
             LatestVersion = latest;
             DownloadedPackage = null;
             var found = latest != null && latest.Version > CurrentVersion;
-            UpdateChecked?.Invoke(this, new UpdateCheckedEventArgs(found, latest, error));
+            UpdateChecked?.Invoke(this, EventArgs.Empty);
             return found;
         }
 
@@ -159,7 +157,7 @@ namespace FSLib.App.SimpleUpdater
             }
 
             DownloadedPackage = package;
-            UpdateDownloaded?.Invoke(this, new UpdateDownloadedEventArgs(version, package));
+            UpdateDownloaded?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

@@ -24,19 +24,12 @@ namespace HandyControl.Tools
 
         public static ConfigHelper Instance { get; } = new ConfigHelper();
 
-        /// <summary>The language code last passed to <see cref="SetLang"/> (e.g. "en", "zh-cn").</summary>
-        public string Lang { get; private set; } = "en";
-
         /// <summary>
         /// Sets the language of the library's own texts. This stand-in shows no texts of its own
-        /// (its message boxes use the system's button captions), so it only records the code.
+        /// (its message boxes use the system's button captions), so there is nothing to set.
         /// </summary>
         public void SetLang(string lang)
         {
-            if (!string.IsNullOrEmpty(lang))
-            {
-                Lang = lang;
-            }
         }
 
         /// <summary>
