@@ -53,7 +53,7 @@ namespace ScanToolkit
                         break;
                     }
                 }
-                StartupUri = null;
+                Navigating += (sender, args) => args.Cancel = true;
                 Shutdown();
                 return;
             }
