@@ -62,7 +62,7 @@ namespace ScanToolkit.ViewModel.Modular
 
             _timer.Tick += (a, e) =>
             {
-                if (_messages.Any())
+                lock (_messages) if (_messages.Any())
                 {
                     foreach (var item in _messages)
                     {
@@ -122,7 +122,7 @@ namespace ScanToolkit.ViewModel.Modular
                 var val = new ReceiveData(e.Client, e.Data, GlobalData.Code, AddDateTime);
                 GlobalData.LogRecord.Messages.Insert(0, val);
 
-                _messages.Add(val);
+                lock (_messages) _messages.Add(val);
 
                 Common.GlobalData.SetLog();
             };
@@ -146,7 +146,7 @@ namespace ScanToolkit.ViewModel.Modular
             foreach (var item in settings.MqttWiFi)
             {
                 WiFiNames.Add(item.Key);
-                if (item.Key.Equals(WiFiName, StringComparison.OrdinalIgnoreCase))
+                if (item.Key.Equals(WiFiNames.FirstOrDefault(), StringComparison.OrdinalIgnoreCase))
                     WiFiPassword = item.Value;
             }
 

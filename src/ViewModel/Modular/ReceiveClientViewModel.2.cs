@@ -53,7 +53,7 @@ namespace ScanToolkit.ViewModel.Modular
 
             _timer.Tick += (a, e) =>
             {
-                if (_messages.Any())
+                lock (_messages) if (_messages.Any())
                 {
                     foreach (var item in _messages)
                     {
@@ -124,7 +124,7 @@ namespace ScanToolkit.ViewModel.Modular
                 e.Data.CopyTo(val, 0);
                 GlobalData.LogRecord.Messages.Insert(0, new ReceiveData(null, val, GlobalData.Code, AddDateTime));
 
-                _messages.Add(val);
+                lock (_messages) _messages.Add(val);
 
                 Common.GlobalData.SetLog();
             };

@@ -32,8 +32,12 @@ namespace ScanToolkit.ViewModel.Modular
                 {
                     try
                     {
-                        var data = Received[0];
-                        Received.RemoveAt(0);
+                        ReceiveData data;
+                        lock (Received)
+                        {
+                            data = Received[0];
+                            Received.RemoveAt(0);
+                        }
                         if (data != null)
                         {
                             App.Current?.Dispatcher.Invoke(() =>
@@ -55,7 +59,7 @@ namespace ScanToolkit.ViewModel.Modular
                             });
                         }
                     }
-                    catch { }
+                    catch (Exception ex) { HandyControl.Controls.Growl.FatalGlobal(ex.Message); }
                 }
             };
             MessageClearTime.IsEnabled = true;
@@ -103,7 +107,7 @@ namespace ScanToolkit.ViewModel.Modular
 
         private void Simple_DataReceived(object a, SocketMessagedEventArgs e)
         {
-            Received.Add(new ReceiveData(e.Socket, e.Data));
+            lock (Received) Received.Add(new ReceiveData(e.Socket, e.Data));
         }
 
         private void Simple_UpdateUi(object a, EventArgs e) => App.Current?.Dispatcher.Invoke(() =>

@@ -91,7 +91,7 @@ namespace ScanToolkit.ViewModel.Modular
             {
                 string host = ((IPEndPoint)e.Socket.RemoteEndPoint).Address.ToString();
                 string port = ((IPEndPoint)e.Socket.RemoteEndPoint).Port.ToString();
-                datas.Add(new ReceiveData(host, port, e.Data));
+                lock (datas) datas.Add(new ReceiveData(host, port, e.Data));
             }
         }
         private void SimpleClient_OnDisconnectEvent(object sender, SocketMessagedEventArgs e)
@@ -107,8 +107,12 @@ namespace ScanToolkit.ViewModel.Modular
         {
             if (datas.Count > 0)
             {
-                ReceiveData receive = datas[0];
-                _ = datas.Remove(receive);
+                ReceiveData receive;
+                lock (datas)
+                {
+                    receive = datas[0];
+                    _ = datas.Remove(receive);
+                }
                 string message = Encoding.Default.GetString(receive.Data, 0, receive.Data.Length);
                 Messages.Add(new MessageData(message, MessageType.Receive, receive.Host + "-" + receive.Port));
                 if (Messages.Count > 1000)
@@ -154,7 +158,7 @@ namespace ScanToolkit.ViewModel.Modular
                             _ = InputHelpers.SendKeyPress(VirtualKeyCode.ENTER);
                             bytes.Clear();
                         }
-                        else
+                        else if (b != 10 || bytes.Count > 0) // 回车后的换行符（CR LF）不单独输入
                         {
                             bytes.Add(b);
                         }
@@ -183,7 +187,7 @@ namespace ScanToolkit.ViewModel.Modular
         /// <summary>
         /// 将文本中的SendKeys特殊字符用大括号括起，使其按原样输入
         /// </summary>
-        private static string EscapeSendKeysText(string text)
+        internal static string EscapeSendKeysText(string text)
         {
             StringBuilder builder = new StringBuilder(text.Length);
             foreach (char c in text)

@@ -31,8 +31,12 @@ namespace ScanToolkit.ViewModel.Modular
                 {
                     try
                     {
-                        var data = Received[0];
-                        Received.RemoveAt(0);
+                        ReceiveData data;
+                        lock (Received)
+                        {
+                            data = Received[0];
+                            Received.RemoveAt(0);
+                        }
                         if (data != null)
                         {
                             App.Current?.Dispatcher.Invoke(() =>
@@ -54,7 +58,7 @@ namespace ScanToolkit.ViewModel.Modular
                             });
                         }
                     }
-                    catch { }
+                    catch (Exception ex) { HandyControl.Controls.Growl.FatalGlobal(ex.Message); }
                 }
             };
             MessageClearTime.IsEnabled = true;
@@ -91,7 +95,7 @@ namespace ScanToolkit.ViewModel.Modular
 
         private void Simple_DataReceived(object a, SocketMessagedEventArgs e)
         {
-            Received.Add(new ReceiveData(e.Socket, e.Data));
+            lock (Received) Received.Add(new ReceiveData(e.Socket, e.Data));
         }
 
         private void Simple_UpdateUi(object a, EventArgs e) => App.Current?.Dispatcher.Invoke(() =>

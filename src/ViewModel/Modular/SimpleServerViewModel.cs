@@ -127,7 +127,7 @@ namespace ScanToolkit.ViewModel.Modular
                 string host = ((IPEndPoint)e.Socket.RemoteEndPoint).Address.ToString();
                 string port = ((IPEndPoint)e.Socket.RemoteEndPoint).Port.ToString();
 
-                datas.Add(new ReceiveData(host, port, e.Data));
+                lock (datas) datas.Add(new ReceiveData(host, port, e.Data));
             }
         }
 
@@ -186,8 +186,12 @@ namespace ScanToolkit.ViewModel.Modular
             //--------------------------------------------------------
             if (datas.Count > 0)
             {
-                ReceiveData data = datas[0];
-                datas.RemoveAt(0);
+                ReceiveData data;
+                lock (datas)
+                {
+                    data = datas[0];
+                    datas.RemoveAt(0);
+                }
 
                 //--------------------------------------------------------
                 // 数据
@@ -269,7 +273,7 @@ namespace ScanToolkit.ViewModel.Modular
                             // 输入
                             if (isHZ == true)
                             {
-                                System.Windows.Forms.SendKeys.SendWait(newText);
+                                System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(newText));
                             }
                             else
                             {
@@ -281,7 +285,7 @@ namespace ScanToolkit.ViewModel.Modular
 
                             keyData.Clear();
                         }
-                        else
+                        else if (b != 0x0A || keyData.Count > 0) // 回车后的换行符（CR LF）不单独输入
                         {
                             keyData.Add(b);
                         }
@@ -303,7 +307,7 @@ namespace ScanToolkit.ViewModel.Modular
                         // 输入
                         if (isHZ == true)
                         {
-                            System.Windows.Forms.SendKeys.SendWait(newText);
+                            System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(newText));
                         }
                         else
                         {

@@ -167,9 +167,8 @@ namespace ScanToolkit.ViewModel.Modular
             Disconnect();
         }, () =>
         {
-            // Closing is allowed only while the main serial port is open, so a null port disables
-            // this command.
-            return (App.MainViewModel.SerialPortService.serialPort?.IsOpen ?? false);
+            // Closing is allowed while the wireless connection is open.
+            return Connected;
         });
     }
 }

@@ -386,7 +386,7 @@ public class WirelessRegionViewModel : ViewModelBase
             var host = ((System.Net.IPEndPoint)e.Socket.RemoteEndPoint).Address.ToString();
             var port = ((System.Net.IPEndPoint)e.Socket.RemoteEndPoint).Port.ToString();
 
-            datas.Add(new ReceiveData(host, port, e.Data));
+            lock (datas) datas.Add(new ReceiveData(host, port, e.Data));
         }
     }
 
@@ -447,8 +447,12 @@ public class WirelessRegionViewModel : ViewModelBase
     {
         // Handles at most one queued item per tick, oldest first.
         if (datas.Count <= 0) return;
-        ReceiveData data = datas[0];
-        datas.RemoveAt(0);
+        ReceiveData data;
+        lock (datas)
+        {
+            data = datas[0];
+            datas.RemoveAt(0);
+        }
 
         string text = Encoding.Default.GetString(data.Data, 0, data.Data.Length);
         Messages.Add(new MessageData(text, MessageType.Receive, data.Host + "-" + data.Port));
@@ -478,7 +482,7 @@ public class WirelessRegionViewModel : ViewModelBase
         {
             // Splits the bytes at carriage returns (0x0D), and each segment is typed and followed
             // by Enter. "AB\rCD" types AB, Enter, CD, Enter. Line feeds are not treated as
-            // separators.
+            // separators, and the line feed of a CR LF pair is not typed.
             List<byte> bytes = new();
             foreach (var b in data.Data)
             {
@@ -509,7 +513,7 @@ public class WirelessRegionViewModel : ViewModelBase
                     InputHelpers.SendKeyPress(VirtualKeyCode.RETURN);
                     bytes.Clear();
                 }
-                else
+                else if (b != 0x0A || bytes.Count > 0)
                 {
                     bytes.Add(b);
                 }
