@@ -27,6 +27,13 @@ namespace MQTTnet.Server
             return this;
         }
 
+        /// <summary>Listens on this port instead of 1883.</summary>
+        public MqttServerOptionsBuilder WithDefaultEndpointPort(int port)
+        {
+            options.Port = port;
+            return this;
+        }
+
         public MqttServerOptions Build() => options;
     }
 

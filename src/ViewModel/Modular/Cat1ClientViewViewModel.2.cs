@@ -40,7 +40,7 @@ namespace ScanToolkit.ViewModel.Modular
         private ObservableCollection<string> hostAddress;
         private bool enableMQTTBroker;
         private bool connected;
-        private ObservableCollection<MessageData> messages;        
+        private ObservableCollection<MessageData> messages = new ObservableCollection<MessageData>();
         private ImageSource setting;
 
         public Cat1ClientViewViewModel()
@@ -58,21 +58,26 @@ namespace ScanToolkit.ViewModel.Modular
         private Task DisconnectedHandler(MqttClientDisconnectedEventArgs a)
         {
             App.Logger.WriteLog(App.Local["MQTTServerDisconnected"]);
+            Connected = false;
             return Task.CompletedTask;
         }
 
         private Task ConnectedHandler(MqttClientConnectedEventArgs a)
         {
             App.Logger.WriteLog(App.Local["MQTTServerConnected"]);
+            Connected = true;
             return Task.CompletedTask;
         }
 
         private Task mqttClient_ApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs args)
         {
             App.Logger.WriteLog(string.Format(App.Local["MQTTMsgReceived"], args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
-            if (messages.Count > 1000)
-                messages.RemoveAt(0);
-            messages.Add(new MessageData(DateTimeOffset.Now, args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                if (messages.Count > 1000)
+                    messages.RemoveAt(0);
+                messages.Add(new MessageData(DateTimeOffset.Now, args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
+            });
 
             if (!PublishTopic.IsNullOrEmpty())
             {
@@ -345,15 +350,24 @@ namespace ScanToolkit.ViewModel.Modular
                 }
                 var factory = new MqttFactory();
 
+                mqttClient?.Dispose();
                 mqttClient = factory.CreateMqttClient();
                 mqttClient.DisconnectedAsync += DisconnectedHandler;
                 mqttClient.ConnectedAsync += ConnectedHandler;
                 mqttClient.ApplicationMessageReceivedAsync += mqttClient_ApplicationMessageReceivedAsync;
-                await mqttClient.ConnectAsync(new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(BrokerHostAddress, BrokerHostPort).Build());
-                await mqttClient.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
-                    .WithTopicFilter(f => f.WithTopic(PublishTopic).WithAtLeastOnceQoS()).Build());
+                try
+                {
+                    await mqttClient.ConnectAsync(new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(BrokerHostAddress, BrokerHostPort).Build());
+                    await mqttClient.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
+                        .WithTopicFilter(f => f.WithTopic(PublishTopic).WithAtLeastOnceQoS()).Build());
+                }
+                catch (Exception e)
+                {
+                    App.Logger.WriteLog(e.Message);
+                    App.Toast.ShowNotification(new ToastNotification(e.Message));
+                }
             }
-        });
+        }, OkConnect);
 
         /// <summary>
         /// 是否可以连接

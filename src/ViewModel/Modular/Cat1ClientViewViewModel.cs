@@ -111,7 +111,7 @@ namespace ScanToolkit.ViewModel.Modular
 
             if (arg != null)
             {
-                this.datas.Add(new ReceiveData(arg.ApplicationMessage.Topic, arg.ApplicationMessage.QualityOfServiceLevel.ToString(), arg.ApplicationMessage.PayloadSegment.Array));
+                lock (this.datas) this.datas.Add(new ReceiveData(arg.ApplicationMessage.Topic, arg.ApplicationMessage.QualityOfServiceLevel.ToString(), arg.ApplicationMessage.PayloadSegment.Array));
             }
 
             return Task.CompletedTask;
@@ -127,8 +127,12 @@ namespace ScanToolkit.ViewModel.Modular
         {
             if (this.datas.Count > 0)
             {
-                ReceiveData receiveData = this.datas[0];
-                this.datas.RemoveAt(0);
+                ReceiveData receiveData;
+                lock (this.datas)
+                {
+                    receiveData = this.datas[0];
+                    this.datas.RemoveAt(0);
+                }
 
                 // Decoded with Encoding.Default, the system ANSI code page on .NET Framework. The
                 // keyboard parts below are decoded the same way.
@@ -165,7 +169,7 @@ namespace ScanToolkit.ViewModel.Modular
                     // Splits the payload at each carriage return, typing each part followed by
                     // Enter. For example, "A\rB" types A, Enter, B, Enter. Two '\r' in a row
                     // produce an Enter for the empty part, with a timestamp first if AddDateTime
-                    // is set.
+                    // is set. The '\n' of a "\r\n" pair is not typed.
                     foreach (byte b in receiveData.Data)
                     {
                         if (b == '\r')
@@ -192,7 +196,7 @@ namespace ScanToolkit.ViewModel.Modular
                             InputHelpers.SendKeyPress(VirtualKeyCode.RETURN);
                             bytes.Clear();
                         }
-                        else
+                        else if (b != '\n' || bytes.Count > 0)
                         {
                             bytes.Add(b);
                         }
@@ -490,6 +494,7 @@ namespace ScanToolkit.ViewModel.Modular
             catch (Exception ex)
             {
                 Growl.Error(ex.Message, "TempWindowMessageToken");
+                this.mqttClient.Dispose();
                 return;
             }
 

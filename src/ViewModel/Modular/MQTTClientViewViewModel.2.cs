@@ -45,7 +45,7 @@ namespace ScanToolkit.ViewModel.Modular
         ObservableCollection<string> displayNames = new ObservableCollection<string>();
         private bool enableMQTTBroker;
         private bool connected;
-        private ObservableCollection<MessageData> messages;        
+        private ObservableCollection<MessageData> messages = new ObservableCollection<MessageData>();
         private ImageSource setting;
 
         public MQTTClientViewViewModel()
@@ -67,7 +67,7 @@ namespace ScanToolkit.ViewModel.Modular
 
         private byte[] Base64Decode(byte[] param)
         {
-            return Convert.FromBase64String(param.ToHex()).ToHex().ToBytes();
+            return Convert.FromBase64String(Encoding.ASCII.GetString(param));
         }
 
         private Task ValidatingConnectionHandler(ValidatingConnectionEventArgs a)
@@ -101,9 +101,12 @@ namespace ScanToolkit.ViewModel.Modular
         private Task mqttClient_ApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs args)
         {
             App.Logger.WriteLog(string.Format(App.Local["MQTTMsgReceived"], args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
-            if (messages.Count > 1000)
-                messages.RemoveAt(0);
-            messages.Add(new MessageData(DateTimeOffset.Now, args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                if (messages.Count > 1000)
+                    messages.RemoveAt(0);
+                messages.Add(new MessageData(DateTimeOffset.Now, args.ApplicationMessage.ConvertPayloadToString(), args.ClientId));
+            });
 
             if (!PublishTopic.IsNullOrEmpty())
             {
@@ -417,6 +420,7 @@ namespace ScanToolkit.ViewModel.Modular
                 var factory = new MqttFactory();
                 var options = factory.CreateServerOptionsBuilder()
                     .WithConnectionBacklog(2000).WithDefaultEndpoint().WithDefaultEndpointPort(BrokerHostPort).Build();
+                mqttServer?.Dispose();
                 mqttServer = factory.CreateMqttServer(options);
                 mqttServer.ValidatingConnectionAsync += ValidatingConnectionHandler;
                 try
@@ -431,14 +435,23 @@ namespace ScanToolkit.ViewModel.Modular
                     return;
                 }
 
+                mqttClient?.Dispose();
                 mqttClient = factory.CreateMqttClient();
                 mqttClient.DisconnectedAsync += DisconnectedHandler;
                 mqttClient.ConnectedAsync += ConnectedHandler;
                 mqttClient.ApplicationMessageReceivedAsync += mqttClient_ApplicationMessageReceivedAsync;
-                MqttClientConnectResult connectResult = await mqttClient.ConnectAsync(new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(BrokerHostAddress, BrokerHostPort).Build());
-                MqttClientSubscribeResult subscribeResult = await mqttClient.SubscribeAsync(factory.CreateSubscribeOptionsBuilder().WithTopicFilter(f => f.WithTopic(PublishTopic).WithAtLeastOnceQoS()).Build());
+                try
+                {
+                    MqttClientConnectResult connectResult = await mqttClient.ConnectAsync(new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(BrokerHostAddress, BrokerHostPort).Build());
+                    MqttClientSubscribeResult subscribeResult = await mqttClient.SubscribeAsync(factory.CreateSubscribeOptionsBuilder().WithTopicFilter(f => f.WithTopic(PublishTopic).WithAtLeastOnceQoS()).Build());
+                }
+                catch (Exception e)
+                {
+                    App.Logger.WriteLog(e.GetAllMessage());
+                    App.Toast.ShowNotification(new ToastNotification(e.Message));
+                }
             }
-        });
+        }, OkConnect);
 
         /// <summary>
         /// 是否可以连接
@@ -460,10 +473,14 @@ namespace ScanToolkit.ViewModel.Modular
             if (mqttClient != null)
             {
                 await mqttClient.DisconnectAsync();
+                mqttClient.Dispose();
+                mqttClient = null;
             }
             if (mqttServer != null)
             {
                 await mqttServer.StopAsync();
+                mqttServer.Dispose();
+                mqttServer = null;
                 App.Logger.WriteLog(App.Local["MQTTServerStopped"]);
             }
         });

@@ -329,6 +329,7 @@ namespace ScanToolkit.ViewModel.Modular
             {
                 MqttServerOptions mqttServerOptions = mqttFactory.CreateServerOptionsBuilder()
                .WithDefaultEndpoint()
+               .WithDefaultEndpointPort(BrokerHostPort)
                .Build();
                 mqttServer = mqttFactory.CreateMqttServer(mqttServerOptions);
                 mqttServer.ValidatingConnectionAsync += MqttServer_ValidatingConnectionAsync;
@@ -346,7 +347,7 @@ namespace ScanToolkit.ViewModel.Modular
 
             mqttClient = mqttFactory.CreateMqttClient();
             var mqttClientOptions = new MqttClientOptionsBuilder()
-                .WithTcpServer(BrokerHostAddress)
+                .WithTcpServer(BrokerHostAddress, BrokerHostPort)
                 .WithCredentials(BrokerUserName, BrokerPassword)
                 .Build();
 
@@ -366,6 +367,12 @@ namespace ScanToolkit.ViewModel.Modular
             catch (Exception e)
             {
                 Growl.Error(e.Message);
+                mqttClient.Dispose();
+                if (mqttServer != null)
+                {
+                    await mqttServer.StopAsync();
+                    mqttServer = null;
+                }
                 return;
             }
 
@@ -401,7 +408,7 @@ namespace ScanToolkit.ViewModel.Modular
             NetumModule.DebugHelper.WriteLine($"Topic: {arg.ApplicationMessage.Topic} | Payload: {arg.ApplicationMessage.ConvertPayloadToString()} | QoS: {arg.ApplicationMessage.QualityOfServiceLevel}");
             if (arg != null)
             {
-                datas.Add(new ReceiveData(arg.ApplicationMessage.Topic, arg.ApplicationMessage.QualityOfServiceLevel.ToString(), arg.ApplicationMessage.PayloadSegment.Array));
+                lock (datas) datas.Add(new ReceiveData(arg.ApplicationMessage.Topic, arg.ApplicationMessage.QualityOfServiceLevel.ToString(), arg.ApplicationMessage.PayloadSegment.Array));
             }
             return Task.CompletedTask;
         }
@@ -445,8 +452,12 @@ namespace ScanToolkit.ViewModel.Modular
         {
             if (datas.Count > 0)
             {
-                var data = datas[0];
-                datas.RemoveAt(0);
+                ReceiveData data;
+                lock (datas)
+                {
+                    data = datas[0];
+                    datas.RemoveAt(0);
+                }
                 var content = Encoding.Default.GetString(data.Data, 0, data.Data.Length);
                 Messages.Add(new MessageData(content, MessageType.Receive, data.Host + "-" + data.Port));
 
@@ -486,7 +497,7 @@ namespace ScanToolkit.ViewModel.Modular
                             string temp = Encoding.Default.GetString(bytes.ToArray());
                             if (RegexHelper.hasChinese(temp))
                             {
-                                System.Windows.Forms.SendKeys.SendWait(temp);
+                                System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(temp));
                             }
                             else
                             {
@@ -495,7 +506,7 @@ namespace ScanToolkit.ViewModel.Modular
                             InputHelpers.SendKeyPress(VirtualKeyCode.RETURN);
                             bytes.Clear();
                         }
-                        else
+                        else if (item != 10 || bytes.Count > 0) // 回车后的换行符（CR LF）不单独输入
                         {
                             bytes.Add(item);
                         }
@@ -511,7 +522,7 @@ namespace ScanToolkit.ViewModel.Modular
                         string temp = Encoding.Default.GetString(bytes.ToArray());
                         if (RegexHelper.hasChinese(temp))
                         {
-                            System.Windows.Forms.SendKeys.SendWait(temp);
+                            System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(temp));
                         }
                         else
                         {
@@ -568,7 +579,7 @@ namespace ScanToolkit.ViewModel.Modular
               new RelayCommand(CloseConnectMethod, CanCloseConnectMethod);
         private async void CloseConnectMethod()
         {
-            if (EnableMQTTBroker && mqttServer != null)
+            if (mqttServer != null)
             {
                 await mqttServer.StopAsync();
                 mqttServer = null;
