@@ -80,7 +80,7 @@ namespace ScanToolkit
                 {
                     var AdminText = "";
                     if (IsAdmin) AdminText = "Admin";
-                    title += $" ({AdminText})";
+                    if (AdminText != "") title += $" ({AdminText})";
                 }
                 return title;
             }
@@ -349,15 +349,15 @@ namespace ScanToolkit
                 NetumModule.DebugHelper.WriteLine("System closing.");
 
 
-                // Only the copy that acquired the mutex releases it. ReleaseMutex must run on the
-                // acquiring thread, and App calls CheckInstance and this method from its startup
-                // and exit handlers on the UI thread.
+                SettingManager.SaveAllSettings();
+
+                // Only the copy that acquired the mutex releases it, after its settings are saved.
+                // ReleaseMutex must run on the acquiring thread, and App calls CheckInstance and
+                // this method from its startup and exit handlers on the UI thread.
                 if (IsFirstInstance && mutex != null)
                 {
                     mutex.ReleaseMutex();
                 }
-
-                SettingManager.SaveAllSettings();
 
                 NetumModule.DebugHelper.WriteLine("System closed.");
             }

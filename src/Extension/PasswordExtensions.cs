@@ -28,10 +28,12 @@ namespace ScanToolkit.Extension
         {
             if (d is TextBox textbox)
             {
-                // The handler is attached after this assignment, so this write does not reach it.
+                // On the first change the handler is attached after this assignment, so this write
+                // does not reach it.
                 textbox.Text = (string)e.NewValue;
 
-                textbox.TextChanged += (o, farams) =>
+                // Attached once, on the change from the null default; later changes reuse it.
+                if (e.OldValue == null) textbox.TextChanged += (o, farams) =>
                 {
                     // The text is pushed back only while Password is bound. Writing the same
                     // string again does not re-raise the property change, so the two do not loop.

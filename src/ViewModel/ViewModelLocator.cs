@@ -31,8 +31,10 @@ namespace ScanToolkit.ViewModel
             SimpleIoc.Default.Register<Cat1ClientViewViewModel>();
         }
 
+        private static readonly Lazy<ViewModelLocator> instance = new Lazy<ViewModelLocator>(() => new ViewModelLocator());
+
         //启动界面 主界面 
-        public static ViewModelLocator Instance => new Lazy<ViewModelLocator>(() => new ViewModelLocator()).Value;
+        public static ViewModelLocator Instance => instance.Value;
 
         //主界面
         public MainViewModel Main => SimpleIoc.Default.GetInstance<MainViewModel>();
