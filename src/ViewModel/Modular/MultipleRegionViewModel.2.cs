@@ -55,7 +55,19 @@ namespace ScanToolkit.ViewModel.Modular
         {
             _messages = new List<ReceiveData>();
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
-            _server = new SimpleServer(int.MaxValue);
+            Settings settings;
+            if (!GlobalSetting.ReadJsonData("Setting.json", out settings))
+            {
+                settings = new Settings
+                {
+                    MqttWiFi = new List<KeyValuePair<string, string>>()
+                    {
+                        new KeyValuePair<string, string>(" ", " ")
+                    }
+                };
+            }
+
+            _server = new SimpleServer(settings.MaximumConnections ?? int.MaxValue);
             WiFiNames = new ObservableCollection<string>();
             HostAddress = new ObservableCollection<string>();
             Messages = new ObservableCollection<MessageList>();
@@ -130,18 +142,6 @@ namespace ScanToolkit.ViewModel.Modular
             {
                 HandyControl.Controls.MessageBox.Show(e.Message, LangProvider.Office);
             };
-
-            Settings settings;
-            if (!GlobalSetting.ReadJsonData("Setting.json", out settings))
-            {
-                settings = new Settings
-                {
-                    MqttWiFi = new List<KeyValuePair<string, string>>()
-                    {
-                        new KeyValuePair<string, string>(" ", " ")
-                    }
-                };
-            }
 
             foreach (var item in settings.MqttWiFi)
             {
