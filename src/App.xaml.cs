@@ -113,15 +113,15 @@ namespace ScanToolkit
         /// </summary>
         internal void UpdateSkin(HandyControl.Data.SkinType skin)
         {
-            var resourceDictionary = Resources.MergedDictionaries[0];
-            resourceDictionary.MergedDictionaries.Clear();
-            resourceDictionary.MergedDictionaries.Add(ResourceHelper.GetSkin(skin));
-            resourceDictionary.MergedDictionaries.Add(ResourceHelper.GetSkin(typeof(App).Assembly, "Resources/Themes", skin));
+            var skinDictionary = Resources.MergedDictionaries[0];
+            skinDictionary.MergedDictionaries.Clear();
+            skinDictionary.MergedDictionaries.Add(ResourceHelper.GetSkin(skin));
+            skinDictionary.MergedDictionaries.Add(ResourceHelper.GetSkin(typeof(App).Assembly, "Resources/Themes", skin));
 
-            var resourceDictionary1 = Resources.MergedDictionaries[1];
-            resourceDictionary1.MergedDictionaries.Clear();
-            resourceDictionary1.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(@"pack://application:,,,/HandyControl;component/Themes/Theme.xaml") });
-            resourceDictionary1.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(@"pack://application:,,,/ScanToolkit;component/Resources/Themes/Theme.xaml") });
+            var themeDictionary = Resources.MergedDictionaries[1];
+            themeDictionary.MergedDictionaries.Clear();
+            themeDictionary.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(@"pack://application:,,,/HandyControl;component/Themes/Theme.xaml") });
+            themeDictionary.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(@"pack://application:,,,/ScanToolkit;component/Resources/Themes/Theme.xaml") });
 
             Current.MainWindow?.OnApplyTemplate();
         }

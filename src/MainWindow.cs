@@ -115,7 +115,7 @@ namespace ScanToolkit
 
                     updater.DownloadUpdate();
                 };
-                updater.UpdateDownloaded += (s, argss) => { updater.InstallUpdate(); };
+                updater.UpdateDownloaded += (s, args) => { updater.InstallUpdate(); };
                 updater.CheckForUpdate();
             }
         }

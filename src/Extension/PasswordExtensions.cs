@@ -33,7 +33,7 @@ namespace ScanToolkit.Extension
                 textbox.Text = (string)e.NewValue;
 
                 // Attached once, on the change from the null default; later changes reuse it.
-                if (e.OldValue == null) textbox.TextChanged += (o, farams) =>
+                if (e.OldValue == null) textbox.TextChanged += (o, args) =>
                 {
                     // The text is pushed back only while Password is bound. Writing the same
                     // string again does not re-raise the property change, so the two do not loop.

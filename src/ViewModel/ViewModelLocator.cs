@@ -39,7 +39,7 @@ namespace ScanToolkit.ViewModel
         //主界面
         public MainViewModel Main => SimpleIoc.Default.GetInstance<MainViewModel>();
 
-        public NonClientAreaViewModel NoUser => SimpleIoc.Default.GetInstance<NonClientAreaViewModel>();
+        public NonClientAreaViewModel NonClientArea => SimpleIoc.Default.GetInstance<NonClientAreaViewModel>();
 
         //功能界面
 

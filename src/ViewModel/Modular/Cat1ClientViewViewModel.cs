@@ -179,14 +179,14 @@ namespace ScanToolkit.ViewModel.Modular
                                 InputHelpers.SendKeyPressText($"{DateTime.Now:yyyy-MM-dd HH:mm:ss}-");
                             }
 
-                            string str = Encoding.Default.GetString(bytes.ToArray());
+                            string newText = Encoding.Default.GetString(bytes.ToArray());
 
                             // Text the regex reports as Chinese is sent as a string through
                             // SendKeys, which needs the escaping below. Any other text is typed
                             // from its raw bytes.
-                            if (RegexHelper.hasChinese(str))
+                            if (RegexHelper.hasChinese(newText))
                             {
-                                System.Windows.Forms.SendKeys.SendWait(EscapeSendKeys(str));
+                                System.Windows.Forms.SendKeys.SendWait(EscapeSendKeys(newText));
                             }
                             else
                             {
@@ -212,11 +212,11 @@ namespace ScanToolkit.ViewModel.Modular
                             InputHelpers.SendKeyPressText($"{DateTime.Now:yyyy-MM-dd HH:mm:ss}-");
                         }
 
-                        string str = Encoding.Default.GetString(bytes.ToArray());
+                        string newText = Encoding.Default.GetString(bytes.ToArray());
 
-                        if (RegexHelper.hasChinese(str))
+                        if (RegexHelper.hasChinese(newText))
                         {
-                            System.Windows.Forms.SendKeys.SendWait(EscapeSendKeys(str));
+                            System.Windows.Forms.SendKeys.SendWait(EscapeSendKeys(newText));
                         }
                         else
                         {
@@ -476,14 +476,14 @@ namespace ScanToolkit.ViewModel.Modular
             var mqttFactory = new MqttFactory();
 
             this.mqttClient = mqttFactory.CreateMqttClient();
-            var con = new MqttClientOptionsBuilder().WithTcpServer(this.BrokerHostAddress, this.BrokerHostPort).WithCredentials(this.BrokerUserName, this.BrokerPassword).Build();
+            var mqttClientOptions = new MqttClientOptionsBuilder().WithTcpServer(this.BrokerHostAddress, this.BrokerHostPort).WithCredentials(this.BrokerUserName, this.BrokerPassword).Build();
 
             this.mqttClient.ApplicationMessageReceivedAsync += this.MqttClient_ApplicationMessageReceivedAsync;
             this.mqttClient.ConnectedAsync += this.MqttClient_ConnectedAsync;
             this.mqttClient.DisconnectedAsync += this.MqttClient_DisconnectedAsync;
             try
             {
-                await this.mqttClient.ConnectAsync(con, CancellationToken.None);
+                await this.mqttClient.ConnectAsync(mqttClientOptions, CancellationToken.None);
 
                 var subscribeOptions = mqttFactory.CreateSubscribeOptionsBuilder()
                 .WithTopicFilter(topic => { topic.WithTopic(this.PublishTopic); })

@@ -277,25 +277,25 @@ namespace ScanToolkit.ViewModel.Modular
 
         private void CreateConfigureQRCode()
         {
-            StringBuilder json = new StringBuilder();
-            json.AppendFormat("AT+URL=2,{0},{1},{2},{3}",
+            StringBuilder builder = new StringBuilder();
+            builder.AppendFormat("AT+URL=2,{0},{1},{2},{3}",
                 BrokerHostAddress,
                 BrokerUserName,
                 BrokerPassword,
                 PublishTopic);
-            json.Append(";");
+            builder.Append(";");
             if (WiFiPassword == "")
             {
-                json.AppendFormat("AT+RAP={0}",
+                builder.AppendFormat("AT+RAP={0}",
                     WiFiName);
             }
             else
             {
-                json.AppendFormat("AT+RAP={0},{1}",
+                builder.AppendFormat("AT+RAP={0},{1}",
                     WiFiName,
                     WiFiPassword);
             }
-            SettingImage = XamlQRCodeHelper.GetQRCode(json.ToString(), 5, "#000000", "#FFFFFF", QRCodeGenerator.ECCLevel.L);
+            SettingImage = XamlQRCodeHelper.GetQRCode(builder.ToString(), 5, "#000000", "#FFFFFF", QRCodeGenerator.ECCLevel.L);
         }
 
         public MQTTClientViewViewModel()
@@ -494,10 +494,10 @@ namespace ScanToolkit.ViewModel.Modular
                                 InputHelpers.SendKeyPressText($"{DateTime.Now:yyyy-MM-dd HH:mm:ss}-");
                             }
 
-                            string temp = Encoding.Default.GetString(bytes.ToArray());
-                            if (RegexHelper.hasChinese(temp))
+                            string newText = Encoding.Default.GetString(bytes.ToArray());
+                            if (RegexHelper.hasChinese(newText))
                             {
-                                System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(temp));
+                                System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(newText));
                             }
                             else
                             {
@@ -519,10 +519,10 @@ namespace ScanToolkit.ViewModel.Modular
                             InputHelpers.SendKeyPressText($"{DateTime.Now:yyyy-MM-dd HH:mm:ss}-");
                         }
 
-                        string temp = Encoding.Default.GetString(bytes.ToArray());
-                        if (RegexHelper.hasChinese(temp))
+                        string newText = Encoding.Default.GetString(bytes.ToArray());
+                        if (RegexHelper.hasChinese(newText))
                         {
-                            System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(temp));
+                            System.Windows.Forms.SendKeys.SendWait(SimpleClientViewModel.EscapeSendKeysText(newText));
                         }
                         else
                         {

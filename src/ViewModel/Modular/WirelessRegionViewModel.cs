@@ -497,13 +497,13 @@ public class WirelessRegionViewModel : ViewModelBase
                                                       '-');
                     }
 
-                    string str = Encoding.Default.GetString(bytes.ToArray());
+                    string newText = Encoding.Default.GetString(bytes.ToArray());
                     // Chinese text is typed as a string through SendKeys, since sending its
                     // encoded bytes one by one would split each character. Other text is sent as
                     // raw bytes.
-                    if (RegexHelper.hasChinese(str))
+                    if (RegexHelper.hasChinese(newText))
                     {
-                        SendKeys.SendWait(EscapeSendKeys(str));
+                        SendKeys.SendWait(EscapeSendKeys(newText));
                     }
                     else
                     {
@@ -527,10 +527,10 @@ public class WirelessRegionViewModel : ViewModelBase
                     InputHelpers.SendKeyPressText(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + '-');
                 }
 
-                string str = Encoding.Default.GetString(bytes.ToArray());
-                if (RegexHelper.hasChinese(str))
+                string newText = Encoding.Default.GetString(bytes.ToArray());
+                if (RegexHelper.hasChinese(newText))
                 {
-                    SendKeys.SendWait(EscapeSendKeys(str));
+                    SendKeys.SendWait(EscapeSendKeys(newText));
                 }
                 else
                 {
