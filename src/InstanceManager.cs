@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace ScanToolkit
 {
@@ -30,16 +29,16 @@ namespace ScanToolkit
         /// The default data folder sits under the user's Documents. The portable folders below are
         /// resolved through Helpers.GetAbsolutePath.
         /// </summary>
-        public static readonly string DefaultPersonalFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Scanner Link Server");
-        public static readonly string PortablePersonalFolder = NetumModule.Helpers.GetAbsolutePath("Scanner Link Server");
+        public static readonly string DefaultPersonalFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Name);
+        public static readonly string PortablePersonalFolder = NetumModule.Helpers.GetAbsolutePath(Name);
         public static readonly string PortableAppsPersonalFolder = NetumModule.Helpers.GetAbsolutePath("Configure");
 
-        private static readonly string CurrentPersonalPathConfigFilePath = Path.Combine(DefaultPersonalFolder, "PersonalPath.cfg");
+        private static readonly string CurrentPersonalPathConfigFilePath = Path.Combine(DefaultPersonalFolder, PersonalPathConfigFileName);
         /// <summary>
         /// This is the older location of the path file. MigratePersonalPathConfig moves it to the
         /// current location.
         /// </summary>
-        private static readonly string PreviousPersonalPathConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Scanner Link Server", "PersonalPath.cfg");
+        private static readonly string PreviousPersonalPathConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Name, PersonalPathConfigFileName);
 
         /// <summary>
         /// Only the existence of these marker files matters, never their content.
@@ -78,9 +77,7 @@ namespace ScanToolkit
                 // The admin marker is added only in DevMode.
                 if (Settings != null && Settings.DevMode)
                 {
-                    var AdminText = "";
-                    if (IsAdmin) AdminText = "Admin";
-                    if (AdminText != "") title += $" ({AdminText})";
+                    if (IsAdmin) title += " (Admin)";
                 }
                 return title;
             }

@@ -17,7 +17,7 @@ namespace ScanToolkit.ViewModel
         public NonClientAreaViewModel()
         {
             SoftwareName = InstanceManager.Name;
-            VersionInfo = $"{InstanceManager.VersionText}";
+            VersionInfo = InstanceManager.VersionText;
             UpdateVisibility = App.Settings.IsUpgrade == true ? Visibility.Visible : Visibility.Collapsed;
             SwitchmodeVisibility = App.Settings.WorkingMode == WorkingMode.Multiple ? Visibility.Visible : Visibility.Collapsed;
         }

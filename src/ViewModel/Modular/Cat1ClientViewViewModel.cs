@@ -84,7 +84,7 @@ namespace ScanToolkit.ViewModel.Modular
             // the view.
             DispatcherHelper.UIDispatcher.Invoke(() =>
             {
-                this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientDisconnected, MessageType.Info, "", default(DateTime)));
+                this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientDisconnected, MessageType.Info, ""));
             });
             this.Connected = false;
             return Task.CompletedTask;
@@ -95,7 +95,7 @@ namespace ScanToolkit.ViewModel.Modular
             DebugHelper.WriteLine("Subscriber Connected");
             DispatcherHelper.UIDispatcher.Invoke(() =>
             {
-                this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientConnected, MessageType.Info, "", default(DateTime)));
+                this.Messages.Add(new MessageData(LangProvider.Instance.MQTTClientConnected, MessageType.Info, ""));
             });
             this.Connected = true;
             return Task.CompletedTask;
@@ -137,7 +137,7 @@ namespace ScanToolkit.ViewModel.Modular
                 // Decoded with Encoding.Default, the system ANSI code page on .NET Framework. The
                 // keyboard parts below are decoded the same way.
                 string text = Encoding.Default.GetString(receiveData.Data, 0, receiveData.Data.Length);
-                Messages.Add(new MessageData(text, MessageType.Receive, $"{receiveData.Host}-{receiveData.Port}", default(DateTime)));
+                Messages.Add(new MessageData(text, MessageType.Receive, $"{receiveData.Host}-{receiveData.Port}"));
 
                 // Keeps the list at 1000 entries at most by dropping the oldest one after each
                 // add.
@@ -437,7 +437,7 @@ namespace ScanToolkit.ViewModel.Modular
             get
             {
                 // Shares CanOpenConnectMethod, so settings can be opened only while not connected.
-                return new RelayCommand(this.OpenSettingMethod, this.CanOpenConnectMethod, false);
+                return new RelayCommand(this.OpenSettingMethod, this.CanOpenConnectMethod);
             }
         }
 
@@ -451,7 +451,7 @@ namespace ScanToolkit.ViewModel.Modular
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("AT+URL=2,{0},{1},{2},{3}", this.BrokerHostAddress, this.BrokerHostPort, this.BrokerUserName, this.BrokerPassword);
 
-            this.SettingImage = XamlQRCodeHelper.GetQRCode(builder.ToString(), 5, "#000000", "#FFFFFF", QRCodeGenerator.ECCLevel.L, false, false, QRCodeGenerator.EciMode.Default, -1, true);
+            this.SettingImage = XamlQRCodeHelper.GetQRCode(builder.ToString(), 5, "#000000", "#FFFFFF", QRCodeGenerator.ECCLevel.L);
         }
 
         #endregion
@@ -463,7 +463,7 @@ namespace ScanToolkit.ViewModel.Modular
         {
             get
             {
-                return new RelayCommand(this.OpenConnectMethod, this.CanOpenConnectMethod, false);
+                return new RelayCommand(this.OpenConnectMethod, this.CanOpenConnectMethod);
             }
         }
 
@@ -522,7 +522,7 @@ namespace ScanToolkit.ViewModel.Modular
         {
             get
             {
-                return new RelayCommand(this.CloseConnectMethod, this.CanCloseConnectMethod, false);
+                return new RelayCommand(this.CloseConnectMethod, this.CanCloseConnectMethod);
             }
         }
         private async void CloseConnectMethod()

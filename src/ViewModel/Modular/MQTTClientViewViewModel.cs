@@ -424,13 +424,13 @@ namespace ScanToolkit.ViewModel.Modular
             List<byte> datas = new List<byte>();
             datas.Clear();
             datas.Add((byte)(data.Length + 4));
-            datas.Add((byte)0x0a);
+            datas.Add(0x0a);
             datas.AddRange(data);
             var sum = CheckSum(datas.ToArray());
             datas.Clear();
             datas.Add(0x02);
             datas.Add((byte)(data.Length + 4));
-            datas.Add((byte)0x0a);
+            datas.Add(0x0a);
             datas.AddRange(data);
             datas.AddRange(sum);
             datas.Add(0x03);

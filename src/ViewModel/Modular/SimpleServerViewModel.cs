@@ -12,16 +12,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing.Imaging;
-using System.IO.Pipes;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.WebSockets;
-using System.Runtime.ConstrainedExecution;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 
 namespace ScanToolkit.ViewModel.Modular
